@@ -1,0 +1,9 @@
+namespace InstallerCommons {
+    public enum OverrideActions {
+        Update,
+        Skip,
+        UpdateAll,
+        SkipAll,
+        Undefined
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Text.Json;
+
+namespace PipeCommons {
+    public enum PipeMessageTypes {
+        Message,
+        CancelCmd,
+        ExtractCmd,
+        Exception,
+        DownloadMessage,
+        DownloadException
+    }
+}
