@@ -1,8 +1,8 @@
 using DentalConfig;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Logging;
+using InstallerCommons;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
@@ -12,9 +12,6 @@ namespace LibraryManagerInstaller {
     /// Interaction logic for App.xaml
     /// </summary>
     public partial class App: Application, INotifyPropertyChanged {
-
-        private readonly Microsoft.Extensions.Logging.ILogger<App>? _logger;
-        private readonly PipeClient _pipeClient;
 
         // Property notification used by the components
         public event PropertyChangedEventHandler? PropertyChanged;
@@ -139,26 +136,6 @@ namespace LibraryManagerInstaller {
         public static string DataDir { get { return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\LibraryManager\"; } }
 
         /// <summary>
-        /// constructor for DI
-        /// </summary>
-        /// <param name="logger"></param>
-        /// <param name="pipeClient"></param>
-        public App(Microsoft.Extensions.Logging.ILogger<App>? logger, PipeClient pipeClient) {
-            _logger = logger;
-            _pipeClient = pipeClient;
-
-            // The empty entries visually separate each restart in the log.
-            _logger.LogInformation("");
-            _logger.LogInformation("");
-            _logger.LogInformation("");
-            _logger.LogInformation("========= App restart =========");
-            _logger.LogInformation("App restarted");
-            _logger.LogInformation("Logger started");
-
-            InitializeComponent();
-        }
-
-        /// <summary>
         /// <para>
         /// default constructor needed for <see cref="StartupUriAttribute"/> Uri="MainWindow.xaml".
         /// </para>
@@ -167,6 +144,10 @@ namespace LibraryManagerInstaller {
         /// </para>
         /// </summary>
         public App() : base() {
+            // Each run gets its own UTC-stamped log; the zip error file shares the same stamp so
+            // both can be paired.
+            LogFileName = "LogFile_" + DateTime.UtcNow.ToString("yyyy-MM-dd_HH-mm-ss_ffff", CultureInfo.InvariantCulture) + ".txt";
+            InstallUtil.ZipErrorFile = LogFilePath.Replace("LogFile_", "ZipErrorFile_");
         }
 
         // Exception handling
@@ -218,21 +199,18 @@ namespace LibraryManagerInstaller {
 
                 // Started before the request check so that the missing-request error can still
                 // reach the calling application.
-                _pipeClient!.StartClient();
+                PipeClient.StartClient();
 
                 // Without a command-line request file, the app reports over the pipe and shuts
                 // down with exit code 0.
                 if (ConfigBase.ApplicationSettings.CommandLineFiles.Count == 0) {
-                    _pipeClient!.InstallerException("App.OnStartup", "There is no or an invalid DownloadRequest given.");
-                    _logger.LogError("There is no or an invalid DownloadRequest given.");
+                    Installer.InstallerException("App.OnStartup", "There is no or an invalid DownloadRequest given.");
                     MainApp!.Shutdown(0);
                 }
             } catch (Exception ec) {
                 // Startup errors are logged and sent over the pipe, but the app keeps running.
                 string msg = GetExceptionMessages(ec);
-                _logger.LogError(msg);
-
-                _pipeClient!.InstallerException("App.OnStartup", msg);
+                Installer.InstallerException("App.OnStartup", msg);
             }
         }
 
@@ -244,7 +222,7 @@ namespace LibraryManagerInstaller {
             return msg;
         }
 
-        public void ShowMainWindow(bool show) {
+        public static void ShowMainWindow(bool show) {
             try {
                 MainWindow? mainWindow = MainWindow;
                 if (mainWindow != null) {
@@ -259,8 +237,7 @@ namespace LibraryManagerInstaller {
                 }
             } catch (Exception ec) {
                 string msg = GetExceptionMessages(ec);
-                _logger.LogError(msg);
-                _pipeClient!.InstallerException("App.ShowMainWindow", msg);
+                Installer.InstallerException("App.ShowMainWindow", msg);
             }
         }
     }

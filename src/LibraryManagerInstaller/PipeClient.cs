@@ -130,7 +130,7 @@ namespace LibraryManagerInstaller {
                     }
                     catch (Exception ex) {
                         string errMsg = App.GetExceptionMessages(ex);
-                        _ = App.LogMessageAsync("PipeClient.RunListener.Deserialize", errMsg);
+                        App.LogMessageAsync("PipeClient.RunListener.Deserialize", errMsg);
                     }
                 }
             }
