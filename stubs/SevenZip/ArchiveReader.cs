@@ -14,11 +14,7 @@ namespace SevenZip {
         private readonly List<SevenZipArchiveEntry> _entries;
 
         public ArchiveReader(string path, string? password, ReaderOptions? options) {
-            options ??= new ReaderOptions();
-            if (password != null) {
-                options.Password = password;
-            }
-            _archive = SevenZipArchive.Open(path, options);
+            _archive = SevenZipArchive.Open(path, options ?? new ReaderOptions { Password = password });
             _entries = _archive.Entries.ToList();
             Entries = _entries.Select((entry, index) => new ArchiveEntry(entry.Key ?? "", entry.IsDirectory, index)).ToList();
         }
