@@ -138,9 +138,11 @@ namespace InstallerCommons {
                 string destRoot = Path.GetFullPath(destDir);
                 string destRootWithSeparator = Path.EndsInDirectorySeparator(destRoot) ? destRoot : destRoot + Path.DirectorySeparatorChar;
 
-                // Case-insensitive prefix match. The array is fixed up front so its length can
-                // serve as the progress denominator.
-                var entries = reader.Entries.Where(entry => entry.Path.StartsWith(key, StringComparison.InvariantCultureIgnoreCase)).ToArray();
+                // Case-insensitive prefix match that ends at a separator, so a sibling such as
+                // "LibAB" is not taken for key "LibA". The array is fixed up front so its length
+                // can serve as the progress denominator.
+                var entries = reader.Entries.Where(entry => entry.Path.StartsWith(key, StringComparison.InvariantCultureIgnoreCase)
+                                                            && (entry.Path.Length == key.Length || entry.Path[key.Length] is '\\' or '/')).ToArray();
                 foreach (var entry in entries) {
                     // Cancellation is checked only between entries. It returns the count so far
                     // instead of throwing.

@@ -7,7 +7,8 @@ using Xunit;
 
 namespace LibraryManager.Tests {
     /// <summary>
-    /// data/lib.7z holds LibA (a.txt, sub/b.txt, and an entry named LibA/../../x.txt) and LibB/c.txt.
+    /// data/lib.7z holds LibA (a.txt, sub/b.txt, and an entry named LibA/../../x.txt), LibAB/d.txt and
+    /// LibB/c.txt.
     /// </summary>
     [Collection("InstallUtil")]
     public class Extract7ZipTests: IDisposable {
@@ -33,6 +34,7 @@ namespace LibraryManager.Tests {
             Assert.Equal(2, Directory.GetFiles(dest, "*", SearchOption.AllDirectories).Length);
             Assert.Equal("one\n", File.ReadAllText(Path.Combine(dest, "a.txt")));
             Assert.Equal("two\n", File.ReadAllText(Path.Combine(dest, "sub", "b.txt")));
+            Assert.False(Directory.Exists(Path.Combine(dest, "B")));
             Assert.Equal(1.0, progress[^1]);
         }
 
