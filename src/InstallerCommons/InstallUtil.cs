@@ -184,8 +184,8 @@ namespace InstallerCommons {
 
                         // FileMode.Create overwrites an existing file of the same name.
                         using (var fs = File.Open(path, FileMode.Create, FileAccess.Write)) {
-                            ArchiveFlags ff = trySetTime ? ArchiveFlags.SetAttributes : ArchiveFlags.None;
-                            reader.Extract(entry.Index, fs, ff);
+                            ArchiveFlags flags = trySetTime ? ArchiveFlags.SetAttributes : ArchiveFlags.None;
+                            reader.Extract(entry.Index, fs, flags);
                         }
                     }
 
@@ -259,15 +259,15 @@ namespace InstallerCommons {
                     Directory.CreateDirectory(tempDir);
                 }
 
-                string filePath = "";
+                string fileName = "";
                 // The name gets pathLength - tempDir.Length - 1 characters, so tempDir, separator
                 // and name total pathLength. At or below tempDir.Length + 1 the name is empty and
                 // the attempt fails.
                 for (int cnt = tempDir.Length + 1; cnt < pathLength; cnt++) {
-                    filePath = filePath + "x";
+                    fileName = fileName + "x";
                 }
 
-                using var file = File.Create(Path.Combine(tempDir, filePath), 1, FileOptions.DeleteOnClose);
+                using var file = File.Create(Path.Combine(tempDir, fileName), 1, FileOptions.DeleteOnClose);
                 return true;
             } catch (PathTooLongException) {
                 // a PathTooLongException would be thrown when calling Directory.CreateDirectory with a too long path
@@ -287,12 +287,12 @@ namespace InstallerCommons {
                     Directory.CreateDirectory(tempDir);
                 }
 
-                string filePath = "";
+                string dirName = "";
                 for (int cnt = tempDir.Length + 1; cnt < pathLength; cnt++) {
-                    filePath = filePath + "x";
+                    dirName = dirName + "x";
                 }
 
-                Directory.CreateDirectory(Path.Combine(tempDir, filePath));
+                Directory.CreateDirectory(Path.Combine(tempDir, dirName));
                 return true;
             } catch (PathTooLongException) {
                 // a PathTooLongException would be thrown when calling Directory.CreateDirectory with a too long path

@@ -20,7 +20,7 @@ namespace LibraryManagerInstaller {
         /// Replaced by each ExtractAsync run, so Cancel reaches only the extraction started last,
         /// whatever id is passed.
         /// </summary>
-        private static CancellationTokenSource CancelToken { get; set; }
+        private static CancellationTokenSource CancelTokenSource { get; set; }
 
         public static void Extract(string zipFile, string key, string dest, bool sevenZipSharpSetFileTimeWhenExtracted) {
             string id = Path.GetFileNameWithoutExtension(zipFile);
@@ -49,9 +49,9 @@ namespace LibraryManagerInstaller {
                 };
                 // Created before extraction starts so a Cancel arriving mid-run hits this run's
                 // token.
-                CancelToken = new CancellationTokenSource();
+                CancelTokenSource = new CancellationTokenSource();
                 // install the library item
-                int filesInstalled = InstallUtil.Extract7Zip(zipFile, key, dest, sevenZipSharpSetFileTimeWhenExtracted, messageProgress, CancelToken.Token);
+                int filesInstalled = InstallUtil.Extract7Zip(zipFile, key, dest, sevenZipSharpSetFileTimeWhenExtracted, messageProgress, CancelTokenSource.Token);
 
                 // A cancelled extraction returns normally, so the count and finished message are
                 // sent in that case too.
@@ -68,7 +68,7 @@ namespace LibraryManagerInstaller {
                 InstallerMessage(id, "canceling: " + id);
                 // Only signals the token. Extraction stops at the next entry, so "canceled" can be
                 // sent before it has actually stopped.
-                CancelToken?.Cancel();
+                CancelTokenSource?.Cancel();
                 InstallerMessage(id, "canceled: " + id);
             } catch (Exception ec) {
                 string msg = App.GetExceptionMessages(ec);
