@@ -65,8 +65,7 @@ namespace LibraryManagerInstaller {
 
             try {
                 Current.Dispatcher.Invoke(action);
-            } catch (TaskCanceledException tc) {
-                string tmp = tc.Message;
+            } catch (TaskCanceledException) {
             }
         }
 
@@ -84,8 +83,7 @@ namespace LibraryManagerInstaller {
 
             try {
                 Current.Dispatcher.Invoke(method, args);
-            } catch (TaskCanceledException tc) {
-                string tmp = tc.Message;
+            } catch (TaskCanceledException) {
             }
         }
 
@@ -105,8 +103,7 @@ namespace LibraryManagerInstaller {
             object? ret = null;
             try {
                 ret = Current.Dispatcher.Invoke(func);
-            } catch (TaskCanceledException tc) {
-                string tmp = tc.Message;
+            } catch (TaskCanceledException) {
             }
 
             return ret;
@@ -125,8 +122,7 @@ namespace LibraryManagerInstaller {
                 // Queues the action and returns at once. Exceptions from the action surface on the
                 // UI thread, not here.
                 Current.Dispatcher.BeginInvoke(action);
-            } catch (TaskCanceledException tc) {
-                string tmp = tc.Message;
+            } catch (TaskCanceledException) {
             }
         }
 
